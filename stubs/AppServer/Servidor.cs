@@ -115,12 +115,12 @@ namespace AppServer
         {
             Registrar("ProgramLogin", new object[] { pDataIN });
             pDataOUT = pDataIN;
-            if (pDataIN == null || pDataIN.Length == 0 || string.IsNullOrEmpty(pDataIN[0] as string))
+            if (pDataIN == null || pDataIN.Length == 0 || string.IsNullOrEmpty(Convert.ToString(pDataIN[0])))
             {
                 pStError = "Login rechazado: falta el usuario";
                 return 1;
             }
-            usuario = (string)pDataIN[0];
+            usuario = Convert.ToString(pDataIN[0]);
             pStError = "";
             return 0;
         }
