@@ -115,12 +115,13 @@ namespace AppServer
         {
             Registrar("ProgramLogin", new object[] { pDataIN });
             pDataOUT = pDataIN;
-            if (pDataIN == null || pDataIN.Length == 0 || string.IsNullOrEmpty(Convert.ToString(pDataIN[0])))
+            string usuarioIN = pDataIN == null || pDataIN.Length == 0 ? null : Convert.ToString(pDataIN[0]);
+            if (string.IsNullOrEmpty(usuarioIN))
             {
                 pStError = "Login rechazado: falta el usuario";
                 return 1;
             }
-            usuario = Convert.ToString(pDataIN[0]);
+            usuario = usuarioIN;
             pStError = "";
             return 0;
         }
