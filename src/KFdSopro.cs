@@ -31,8 +31,8 @@ namespace KFdSoproBD
 
         /// <summary>
         /// Each call forwards to the WCF channel. Service faults become COMException with the fault
-        /// text, a broken connection or a timeout triggers one reconnect and login followed by one
-        /// retry, and any other error becomes COMException with the type name and message.
+        /// text, a broken connection or a timeout triggers one reconnect and login, a broken connection
+        /// is followed by one retry, and any other error becomes COMException with the type name and message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -70,18 +70,12 @@ namespace KFdSoproBD
                 else
                     return x;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
-                // A timeout gets the same reconnect-and-retry as a broken connection here, unlike
-                // most other members, which only report the inactivity message on timeout.
+                // A timeout gets the same reconnect as a broken connection here, but the batch is not
+                // sent again, as the service may already have applied it: the inactivity message is reported.
                 InicializaServer();
-                object x;
-                x = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (x == null)
-                    return System.DBNull.Value;
-                else
-                    return x;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -505,8 +499,8 @@ namespace KFdSoproBD
             }
             catch (CommunicationException)
             {
-                // EjecutarSQL retries after both connection errors and timeouts. The SQL statement
-                // may therefore run twice if the first request reached the service.
+                // EjecutarSQL retries after connection errors. After a timeout it reconnects but does not
+                // run the statement again, as the service may already have run it.
                 InicializaServer();
                 object[] arrDataIN = (object[])pDataIN;
                 object[] arrDataOUT;
@@ -514,14 +508,10 @@ namespace KFdSoproBD
                 pDataOUT = arrDataOUT;
                 return iInt;
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-                object[] arrDataIN = (object[])pDataIN;
-                object[] arrDataOUT;
-                int iInt = com.EjecutarSQL(arrDataIN, out arrDataOUT, out pStError);
-                pDataOUT = arrDataOUT;
-                return iInt;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -575,9 +565,11 @@ namespace KFdSoproBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one. The previous channel is never
-            // aborted or closed and is only dropped.
+            // Replaces the channel; the previous one, if any, is aborted so its connection is released.
+            ServiceReference.IKFdSoproWCF anterior = com;
             com = new ServiceWrapper<ServiceReference.IKFdSoproWCF>(valueA, valueB).Channel;
+            if (anterior != null)
+                ((IClientChannel)anterior).Abort();
         }
 
         void OnChannelFaulted(object sender, EventArgs e)

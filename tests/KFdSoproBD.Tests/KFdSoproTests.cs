@@ -19,10 +19,27 @@ namespace KFdSoproBD.Tests
         readonly int puerto;
         ServiceHost host;
         readonly TextWriter consola = Console.Out;
-        readonly StringWriter servidor = new StringWriter();
+        readonly Consola servidor = new Consola();
         readonly KFdSopro sopro = new KFdSopro();
         object loginOut;
         string loginError;
+
+        /// <summary>Captures what the stand-in prints; Al runs once, on the server's thread, when a line holds Clave.</summary>
+        class Consola : StringWriter
+        {
+            public string Clave;
+            public Action Al;
+
+            public override void WriteLine(string linea)
+            {
+                base.WriteLine(linea);
+                if (Clave != null && linea.Contains(Clave))
+                {
+                    Clave = null;
+                    Al();
+                }
+            }
+        }
 
         public KFdSoproTests()
         {
@@ -45,6 +62,11 @@ namespace KFdSoproBD.Tests
         int Login(string usuario)
         {
             return sopro.ProgramLogin(new object[] { usuario }, out loginOut, out loginError);
+        }
+
+        int Veces(string llamada)
+        {
+            return servidor.ToString().Split(new[] { llamada }, StringSplitOptions.None).Length - 1;
         }
 
         void Reiniciar()
@@ -199,11 +221,29 @@ namespace KFdSoproBD.Tests
             object parametros = "p";
             object ownerData = "od";
             Assert.Equal("{\"Q\",{\"p\"}}", sopro.AS_GetRecords("Clientes", 1, out recsOut, 0, "Q", ref parametros, ref ownerData));
-            Reiniciar();
+            Assert.Equal(2, Veces("ProgramLogin({\"ana\"})"));
+        }
+
+        [Fact]
+        public void Reconexion_TiempoAgotadoNoReenviaElLoteNiElSQL()
+        {
+            // The server drops the session once it has applied the call, so the reply never comes (a TimeoutException under Mono).
+            Login("ana");
+            servidor.Al = () => OperationContext.Current.Channel.Abort();
+            servidor.Clave = "AS_ApplyUpdates(";
+            int errorCount;
+            object ownerData = "od";
+            COMException ex = Assert.Throws<COMException>(() => sopro.AS_ApplyUpdates("Clientes", "delta", 3, out errorCount, ref ownerData));
+            Assert.Equal("System.TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            servidor.Clave = "EjecutarSQL(";
             object salida;
             string error;
+            ex = Assert.Throws<COMException>(() => sopro.EjecutarSQL(new object[] { "UPDATE T" }, out salida, out error));
+            Assert.Equal("System.TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
+            Assert.Equal(1, Veces("AS_ApplyUpdates("));
+            Assert.Equal(1, Veces("EjecutarSQL({\"UPDATE T\"})"));
+            Assert.Equal(3, Veces("ProgramLogin({\"ana\"})"));
             Assert.Equal(1, sopro.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
-            Assert.Equal(3, servidor.ToString().Split(new[] { "ProgramLogin({\"ana\"})" }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]
