@@ -17,8 +17,8 @@ namespace KFdSoproBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         /// <summary>
         /// Text shown to the COM caller for lost-connection and timeout errors in members that do
         /// not retry. It is appended after the exception type name.
@@ -54,7 +54,7 @@ namespace KFdSoproBD
             }
             catch (CommunicationException)
             {
-                // Reconnect first: Set_Appserver builds a new channel from the last valueA/valueB,
+                // Reconnect first: Set_Appserver builds a new channel from the last host and port,
                 // then ProgramLogin is sent again with the last login input, so the single retry
                 // below runs on a fresh session. If that login returns 1, its error text is thrown
                 // as a COMException instead of retrying.
@@ -551,7 +551,7 @@ namespace KFdSoproBD
         {
             // Precondition: Set_Appserver and ProgramLogin must both have run once. Otherwise the
             // channel is built from null values and the login input is null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The login is sent through the public ProgramLogin, which overwrites g_data_in with
             // the same value. On a connection error or timeout that login returns 0 rather than 1,
             // so no exception is thrown here and the caller's retry goes ahead on the new channel.
@@ -563,8 +563,8 @@ namespace KFdSoproBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // Replaces the channel; the previous one, if any, is aborted so its connection is released.
             ServiceReference.IKFdSoproWCF anterior = com;
             com = new ServiceWrapper<ServiceReference.IKFdSoproWCF>(valueA, valueB).Channel;
