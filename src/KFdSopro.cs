@@ -287,9 +287,9 @@ namespace KFdSoproBD
                 object[] pDataOUT;
                 // Only the return value 1 is treated as a failed login by InicializaServer. Other
                 // return values count as success there.
-                int enumTemp = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int iInt = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
-                return enumTemp;
+                return iInt;
             }
             catch (FaultException fex)
             {
