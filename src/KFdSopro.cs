@@ -357,8 +357,7 @@ namespace KFdSoproBD
         {
             try
             {
-                DateTime dtDateTime = com.BuscarFechaServidor();
-                return dtDateTime;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fex)
             {
@@ -437,8 +436,7 @@ namespace KFdSoproBD
             try
             {
                 object[] arrDataIN = (object[])pDataIN;
-                int iInt = com.GenerarRMT(arrDataIN);
-                return iInt;
+                return com.GenerarRMT(arrDataIN);
             }
             catch (FaultException fex)
             {
