@@ -379,11 +379,11 @@ namespace KFdSoproBD
             }
         }
 
-        public void ActualizarSalidas (string pStCodProg)
+        public void ActualizarSalidas(string pStCodProg)
         {
             try
             {
-                com .ActualizarSalidas(pStCodProg);
+                com.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException fex)
             {
